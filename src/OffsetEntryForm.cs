@@ -227,6 +227,8 @@ namespace PowerMeterApp
             this.OffsetFlexGrid.Location = new System.Drawing.Point(8, 16);
             this.OffsetFlexGrid.Name = "OffsetFlexGrid";
             this.OffsetFlexGrid.OcxState = ((System.Windows.Forms.AxHost.State)(resources.GetObject("OffsetFlexGrid.OcxState")));
+            this.OffsetFlexGrid.Rows = 16;
+            this.OffsetFlexGrid.Cols = 3;
             this.OffsetFlexGrid.Size = new System.Drawing.Size(232, 312);
             this.OffsetFlexGrid.TabIndex = 4;
             this.OffsetFlexGrid.KeyDownEvent += new AxMSFlexGridLib.DMSFlexGridEvents_KeyDownEventHandler(this.OffsetFlexGrid_KeyDownEvent);
