@@ -1,7 +1,6 @@
 namespace PowerMeterApp
 {
     using System;
-    using System.Drawing;
     using System.Windows.Forms;
     using System.Globalization;
     using System.IO.Ports;
