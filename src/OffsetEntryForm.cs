@@ -861,7 +861,7 @@ namespace PowerMeterApp
                             if (!intpolationRequired)
                             {
                                 // if the frequency range is less than the minimum frequency.
-                                if(Convert.ToDouble(currInputData[0])*freqFactor <= MIN_FREQ_GHZ)
+                                if(Convert.ToDouble(currInputData[0]) <= MIN_FREQ_GHZ)
                                 {
                                     // The data starts at or below the lowest frequency, so
                                     // matching starts from index 0 with a first band ending at
