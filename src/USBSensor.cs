@@ -51,10 +51,10 @@ namespace PowerMeterApp
                 try
                 {
                     usbSerialControl = SerialPortComm;
-                    usbSerialControl.PortName = "COM" + comPortNo.ToString();
                     if (usbSerialControl.IsOpen) {
                         usbSerialControl.Close();
                     }
+                    usbSerialControl.PortName = "COM" + comPortNo.ToString();
                    
                     // RTS is set before the port is opened, and short pauses come before and after
                     // the open.
