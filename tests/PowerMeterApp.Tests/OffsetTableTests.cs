@@ -13,7 +13,7 @@ namespace PowerMeterApp.Tests
     {
         private static readonly string Sep = MainForm.DECIMAL_SEPERATOR;
 
-        private static USBSensor Sensor(MainForm main)
+        internal static USBSensor Sensor(MainForm main)
         {
             return (USBSensor)typeof(MainForm).GetField("Sensor", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main);
         }
@@ -39,7 +39,7 @@ namespace PowerMeterApp.Tests
         // Runs the action while a timer on this thread answers the modal windows it opens: a file
         // dialog gets the path and its Open or Save button, a message box is closed. Returns the
         // messages shown.
-        private static List<string> Answer(Action action, string path = null)
+        internal static List<string> Answer(Action action, string path = null)
         {
             List<string> messages = new List<string>();
             using (Timer timer = new Timer { Interval = 100 })
