@@ -18,7 +18,7 @@ namespace PowerMeterApp.Tests
             return (USBSensor)typeof(MainForm).GetField("Sensor", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main);
         }
 
-        private static void SetCell(AxMSFlexGrid grid, int row, int col, string text)
+        internal static void SetCell(AxMSFlexGrid grid, int row, int col, string text)
         {
             grid.Row = row;
             grid.Col = col;

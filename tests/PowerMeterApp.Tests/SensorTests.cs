@@ -76,10 +76,10 @@ namespace PowerMeterApp.Tests
 
                 // The offset screen's ranges follow the model: 5 GHz is outside the other family's.
                 AxMSFlexGrid grid = StartTests.Grid(offsetForm);
-                grid.Row = 1; grid.Col = 1; grid.Text = "1";
-                grid.Col = 2; grid.Text = "0" + MainForm.DECIMAL_SEPERATOR + "2";
-                grid.Row = 2; grid.Col = 1; grid.Text = "5";
-                grid.Col = 2; grid.Text = "1";
+                OffsetTableTests.SetCell(grid, 1, 1, "1");
+                OffsetTableTests.SetCell(grid, 1, 2, "0" + MainForm.DECIMAL_SEPERATOR + "2");
+                OffsetTableTests.SetCell(grid, 2, 1, "5");
+                OffsetTableTests.SetCell(grid, 2, 2, "1");
                 offsetForm.AcceptButton.PerformClick();
                 Assert.False(offsetForm.Visible);
 
