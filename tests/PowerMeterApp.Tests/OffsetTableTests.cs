@@ -91,10 +91,10 @@ namespace PowerMeterApp.Tests
         }
 
         [Theory]
-        [InlineData("MA24106A", "6" + ".01", "1", "Frequency should be between 0.05 GHz to 6 GHz.")]
-        [InlineData("", "0" + ".59", "1", "Frequency should be between 0.6 GHz to 4 GHz.")]
+        [InlineData("MA24106A", "6.01", "1", "Frequency should be between 0.05 GHz to 6 GHz.")]
+        [InlineData("", "0.59", "1", "Frequency should be between 0.6 GHz to 4 GHz.")]
         [InlineData("MA24106A", "2", "", "Offset must be entered for each frequecy entry.")]
-        [InlineData("MA24106A", "2", "-100" + ".5", "Offsets should be between -100dBm and +100dBm.")]
+        [InlineData("MA24106A", "2", "-100.5", "Offsets should be between -100dBm and +100dBm.")]
         public void ApplyRefusesABadRowAndStaysOpen(string family, string freq, string offset, string message)
         {
             MainForm.sensorFamily = family;
