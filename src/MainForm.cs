@@ -257,7 +257,9 @@ namespace PowerMeterApp
             {
                 powerTimer.Stop();
             }
-            else if (float.TryParse(sResult, out power))
+            // The sensor writes its decimals with "."; they become DECIMAL_SEPERATOR before the
+            // parse in the current culture, the mirror of USBSensor.SendCommand.
+            else if (float.TryParse(sResult.Replace(".", DECIMAL_SEPERATOR), out power))
             {
                 if (Sensor.bOffsetTableApplied)
                 {

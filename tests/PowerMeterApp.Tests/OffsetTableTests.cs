@@ -12,6 +12,8 @@ namespace PowerMeterApp.Tests
     public class OffsetTableTests
     {
         private static readonly string Sep = MainForm.DECIMAL_SEPERATOR;
+        // The offset files' type follows the separator.
+        private static readonly string Ext = Sep == "," ? ".xls" : ".csv";
 
         internal static USBSensor Sensor(MainForm main)
         {
@@ -107,7 +109,7 @@ namespace PowerMeterApp.Tests
 
                 List<string> messages = Answer(() => Click(offsetForm, "Apply"));
 
-                Assert.Equal(new[] { message.Replace(".05", Sep + "05") }, messages);
+                Assert.Equal(new[] { message.Replace("0.", "0" + Sep) }, messages);
                 Assert.True(offsetForm.Visible);
             }
             MainForm.sensorFamily = "";
@@ -137,8 +139,9 @@ namespace PowerMeterApp.Tests
         [Fact]
         public void SaveWritesTheSortedRows()
         {
-            string path = Path.Combine(Path.GetTempPath(), "offsets-save.csv");
-            File.Delete(path);
+            // Typed without its type, which the dialog adds.
+            string path = Path.Combine(Path.GetTempPath(), "offsets-save");
+            File.Delete(path + Ext);
             MainForm.sensorFamily = "MA24106A";
             using (MainForm main = new MainForm(99))
             using (OffsetEntryForm offsetForm = StartTests.OpenOffsetTable(main))
@@ -153,15 +156,15 @@ namespace PowerMeterApp.Tests
             }
             MainForm.sensorFamily = "";
             string d = MainForm.FILE_DELIMITER;
-            Assert.Equal(new[] { "0" + Sep + "1" + d + "-3", "5" + d + "1" + Sep + "5" }, File.ReadAllLines(path));
+            Assert.Equal(new[] { "0" + Sep + "1" + d + "-3", "5" + d + "1" + Sep + "5" }, File.ReadAllLines(path + Ext));
         }
 
         [Fact]
         public void OpenFillsTheGridAndRefusesALineWithoutTwoFields()
         {
             string d = MainForm.FILE_DELIMITER;
-            string good = Path.Combine(Path.GetTempPath(), "offsets-open.csv");
-            string bad = Path.Combine(Path.GetTempPath(), "offsets-bad.csv");
+            string good = Path.Combine(Path.GetTempPath(), "offsets-open" + Ext);
+            string bad = Path.Combine(Path.GetTempPath(), "offsets-bad" + Ext);
             File.WriteAllLines(good, new[] { "1" + d + "0" + Sep + "5", "2" + d + "-1" });
             File.WriteAllLines(bad, new[] { "3" + d + "1", "4" + d + "1" + d + "2" });
             using (MainForm main = new MainForm(99))

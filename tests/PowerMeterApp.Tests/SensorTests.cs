@@ -2,6 +2,7 @@ namespace PowerMeterApp.Tests
 {
     using System;
     using System.Diagnostics;
+    using System.Globalization;
     using System.IO;
     using System.IO.Ports;
     using System.Linq;
@@ -88,13 +89,14 @@ namespace PowerMeterApp.Tests
                 main.Controls.OfType<TextBox>().Single().Text = "3";
                 main.Controls.OfType<Button>().Single(b => b.Text == "Set").PerformClick();
                 Label power = main.Controls.OfType<Label>().Single(l => l.Text.EndsWith("dBm") || l.Text == "---");
+                string expected = "-9" + MainForm.DECIMAL_SEPERATOR + "40 dBm";
                 Stopwatch watch = Stopwatch.StartNew();
-                while (power.Text != "-9.40 dBm" && watch.ElapsedMilliseconds < 5000)
+                while (power.Text != expected && watch.ElapsedMilliseconds < 5000)
                 {
                     Application.DoEvents();
                     Thread.Sleep(20);
                 }
-                Assert.Equal("-9.40 dBm", power.Text);
+                Assert.Equal(expected, power.Text);
 
                 // File > Connect again on the open port.
                 main.Menu.MenuItems[0].MenuItems[0].PerformClick();
@@ -155,8 +157,9 @@ namespace PowerMeterApp.Tests
                     Assert.True(sensor.ReadPower(ref second));
                 });
 
-                Assert.Equal(-12.5f, Convert.ToSingle(first));
-                Assert.Equal(-12.5f, Convert.ToSingle(second));
+                // The sensor's "." form, whatever the culture.
+                Assert.Equal(-12.5f, Convert.ToSingle(first, CultureInfo.InvariantCulture));
+                Assert.Equal(-12.5f, Convert.ToSingle(second, CultureInfo.InvariantCulture));
                 Assert.Equal(errors, sensor.SensorErrors);
                 // Shown once until a reading comes without "E".
                 Assert.Equal(Enumerable.Repeat("Sensor zero failed.", zeroFailedBoxes), messages);
