@@ -6,10 +6,11 @@
 // Usage: mono SensorStandIn.exe <port number> [model] [power] [status byte]
 // The model defaults to MA24106A, the power level to -10.00 and the status byte to 0. While the
 // status byte is not 0, PWR? puts "E" in front of the level and STATUS? gives the byte as one
-// character.
+// character. FREQ with anything but a number written with "." is answered ERR.
 namespace SensorStandIn
 {
     using System;
+    using System.Globalization;
     using System.IO;
     using System.Runtime.InteropServices;
     using System.Text;
@@ -111,8 +112,18 @@ namespace SensorStandIn
                     }
                     else if (command.StartsWith("FREQ "))
                     {
-                        frequency = command.Substring(5).Trim();
-                        Reply("OK");
+                        // Only a number written with "." is taken; anything else keeps the frequency.
+                        double value;
+                        string argument = command.Substring(5).Trim();
+                        if (double.TryParse(argument, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                        {
+                            frequency = argument;
+                            Reply("OK");
+                        }
+                        else
+                        {
+                            Reply("ERR");
+                        }
                     }
                     else if (command == "FREQ?")
                     {

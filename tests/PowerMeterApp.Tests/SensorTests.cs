@@ -183,6 +183,9 @@ namespace PowerMeterApp.Tests
                 Assert.Equal(0.2f, sensor.GetOffsetFromTable());
                 Assert.True(sensor.SetFrequency(ref sResult, "2"));
                 Assert.Equal(0.4f, sensor.GetOffsetFromTable(), 5);
+                // The sensor refuses what is not a number, and the frequency stays.
+                Assert.False(sensor.SetFrequency(ref sResult, "abc"));
+                Assert.Equal(0.4f, sensor.GetOffsetFromTable(), 5);
                 Assert.True(sensor.SetFrequency(ref sResult, "5" + sep + "5"));
                 Assert.Equal(0.6f, sensor.GetOffsetFromTable());
 
