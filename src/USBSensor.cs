@@ -259,16 +259,16 @@ namespace PowerMeterApp
             // Every read waits this long first; SetHAT raises it to HAT_WAIT_TIME and SetLAT
             // lowers it to LAT_WAIT_TIME, so the mode must be set through those methods.
             Thread.Sleep(waitTime);
-            // After the fixed wait, up to 5 more polls of 10 ms are made before the read counts as
-            // empty.
-            while (usbSerialControl.BytesToRead == 0 && noOfReties < 5)
-            {
-                Thread.Sleep(10);
-                noOfReties++;
-            }
-
             try
             {
+                // After the fixed wait, up to 5 more polls of 10 ms are made before the read counts
+                // as empty.
+                while (usbSerialControl.BytesToRead == 0 && noOfReties < 5)
+                {
+                    Thread.Sleep(10);
+                    noOfReties++;
+                }
+
                 if (usbSerialControl.BytesToRead != 0)
                 {
 
@@ -310,7 +310,7 @@ namespace PowerMeterApp
                 {
                     bOk = false;
                     // After this the field is null, so every later command on this instance fails
-                    // in SendCommand and leaves sendOK false.
+                    // in SendCommand and leaves sendOK false, and every later read fails here.
                     usbSerialControl = null;
                     GC.Collect();           //Cannot call Dispose()
                     FileLogger.LogStatement("Catch :: NULL_STR_ERROR: " + E.Message, serialNo);
@@ -372,7 +372,8 @@ namespace PowerMeterApp
             Thread.Sleep(1000);
             // Anything the sensor sent before or just after ZERO is discarded, so the read after
             // the long wait sees only the zero reply.
-            usbSerialControl.DiscardInBuffer();     //Clear buffer contents to retrive immediate command's reply
+            if (usbSerialControl != null)
+                usbSerialControl.DiscardInBuffer();     //Clear buffer contents to retrive immediate command's reply
             // Zeroing takes about 20 seconds in total, and the calling thread blocks for the whole
             // time.
             Thread.Sleep(19000);
@@ -398,9 +399,6 @@ namespace PowerMeterApp
         {
             SendCommand("PWR?");
             bool bOk = ReadData(ref sResult);
-            // The raw reply is saved before the "E" prefix is removed, so the fallback below can
-            // return a reply that still carries that prefix.
-            lastPower = sResult;        //Reading finished successfully
             // An "E" prefix marks a reading that comes with error flags, which are then fetched
             // with STATUS? and stored in SensorErrors.
             if (sResult.Trim().StartsWith("E"))
@@ -419,6 +417,7 @@ namespace PowerMeterApp
             try
             {
                 Convert.ToSingle(sResult);
+                lastPower = sResult;        //Reading finished successfully
             }
             catch
             {

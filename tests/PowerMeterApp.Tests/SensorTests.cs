@@ -242,12 +242,20 @@ namespace PowerMeterApp.Tests
             {
                 USBSensor sensor = standIn.Connect();
                 string sResult = "";
+                Assert.True(sensor.ReadPower(ref sResult));
                 standIn.Stop();
 
+                // An unanswered read hands back the last reading; MainForm asks with "" each time.
+                sResult = "";
                 Assert.True(sensor.ReadPower(ref sResult));
+                Assert.Equal("-10.00\n", sResult);
                 Assert.True(sensor.ReadPower(ref sResult));
                 Assert.False(sensor.ReadPower(ref sResult));
                 Assert.Equal("Sensor timeout. Please disconnect and reconnect sensor.", MainForm.displayStatusString);
+
+                // The port is let go: later commands fail without an exception.
+                Assert.False(sensor.ReadPower(ref sResult));
+                Assert.False(sensor.ZeroSensor(ref sResult));
             }
             MainForm.displayStatusString = "";
         }
