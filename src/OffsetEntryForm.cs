@@ -351,11 +351,10 @@ namespace PowerMeterApp
         {
             string[] arrStrValue;
             
-            clearSensorArrays();
-            // The sensor arrays were already zeroed above, so a failed validation leaves the
-            // sensor with an empty table while the form stays open.
+            // A failed validation leaves the applied table as it was while the form stays open.
             if (ValidateSortAndStoreDataInArrayList())
             {
+                clearSensorArrays();
                 for (int i = 0; i < alDataList.Count; i++)
                 {
                     // Each entry is "freq" + FILE_DELIMITER + "offset" as built during validation.
@@ -384,6 +383,7 @@ namespace PowerMeterApp
         private bool ValidateSortAndStoreDataInArrayList()
         {
             string strValue = "";
+            float offset;
             alDataList.Clear();
 
             // The limits depend on the sensor family and are set on every validation, so a sensor
@@ -422,7 +422,7 @@ namespace PowerMeterApp
                         MessageBox.Show("Offset must be entered for each frequecy entry.","Rendalor Power Meter");
                         return false;
                     }
-                    else if(Math.Abs(float.Parse(OffsetFlexGrid.Text,CultureInfo.CurrentCulture)) > float.Parse(Convert.ToString(100),CultureInfo.CurrentCulture))
+                    else if(!float.TryParse(OffsetFlexGrid.Text, out offset) || Math.Abs(offset) > float.Parse(Convert.ToString(100),CultureInfo.CurrentCulture))
                     {
                         MessageBox.Show("Offsets should be between -100dBm and +100dBm.","Rendalor Power Meter");
                         return false;
@@ -444,15 +444,17 @@ namespace PowerMeterApp
         private bool IsValidFrequency(string strFreq)
         {
             // The range is inclusive at both ends. The text is parsed in the current culture, so
-            // it must use the application decimal separator.
-            if(float.Parse(Convert.ToString(strFreq),CultureInfo.CurrentCulture) > float.Parse(MAX_FREQ_GHZ.ToString(),CultureInfo.CurrentCulture) ||
-                float.Parse(Convert.ToString(strFreq),CultureInfo.CurrentCulture) < float.Parse(MIN_FREQ_GHZ.ToString(),CultureInfo.CurrentCulture))
+            // it must use the application decimal separator; text that is not a number is out of
+            // range.
+            float freq;
+            if(!float.TryParse(strFreq, out freq) || freq > float.Parse(MAX_FREQ_GHZ.ToString(),CultureInfo.CurrentCulture) ||
+                freq < float.Parse(MIN_FREQ_GHZ.ToString(),CultureInfo.CurrentCulture))
             {
                 string freqS = MIN_FREQ_GHZ.ToString();
                 string freqE = MAX_FREQ_GHZ.ToString();
 
-                freqS.Replace('.', MainForm.DECIMAL_SEPERATOR[0]);
-                freqE.Replace('.', MainForm.DECIMAL_SEPERATOR[0]);
+                freqS = freqS.Replace('.', MainForm.DECIMAL_SEPERATOR[0]);
+                freqE = freqE.Replace('.', MainForm.DECIMAL_SEPERATOR[0]);
                 
                 MessageBox.Show("Frequency should be between " + freqS + " GHz to " + freqE + " GHz.","Rendalor Power Meter");
                 
@@ -549,7 +551,7 @@ namespace PowerMeterApp
         /// <param name="e">EventArgs</param>
         private void mnuSave_Click(object sender, System.EventArgs e)
         {
-            saveFileDialog1.InitialDirectory = Application.ExecutablePath;
+            saveFileDialog1.InitialDirectory = Application.StartupPath;
             // The file type follows the decimal separator: with ',' as decimal the
             // delimiter-separated file is offered as .xls, otherwise as .csv.
             if(MainForm.DECIMAL_SEPERATOR == ",")
@@ -572,7 +574,7 @@ namespace PowerMeterApp
         /// <param name="e">EventArgs</param>
         private void mnuImportS2P_Click(object sender, System.EventArgs e)
         {
-            openFileDialog2.InitialDirectory = Application.ExecutablePath;
+            openFileDialog2.InitialDirectory = Application.StartupPath;
             openFileDialog2.DefaultExt = ".S2P";
             openFileDialog2.Filter = "S2P files (*.S2P)|*.S2P";
             openFileDialog2.ShowDialog();
@@ -584,7 +586,7 @@ namespace PowerMeterApp
         /// <param name="e">EventArgs</param>
         private void mnuOpen_Click(object sender, System.EventArgs e)
         {
-            openFileDialog1.InitialDirectory = Application.ExecutablePath ;
+            openFileDialog1.InitialDirectory = Application.StartupPath ;
             if(MainForm.DECIMAL_SEPERATOR == ",")
             {
                 openFileDialog1.Filter = "xls files (*.xls)|*.xls";
@@ -634,8 +636,9 @@ namespace PowerMeterApp
             {
                 using(StreamReader sr=new StreamReader(offsetFileName))
                 {
-                    // At most fifteen lines are read; later lines are ignored. Rows not reached
-                    // keep their earlier contents.
+                    // At most fifteen lines are read; later lines are ignored. The grid is emptied
+                    // first, so rows not reached do not keep their earlier contents.
+                    clearTable();
                     while ((strValue = sr.ReadLine()) != null && i <= MAX_NUM_FREQ)
                     {
                         strTemp = strValue.Split(Convert.ToChar(MainForm.FILE_DELIMITER));
@@ -789,7 +792,7 @@ namespace PowerMeterApp
         private void parseS2PFile(string fName)
         {
             // Initializations
-            freqFactor = -1;
+            freqFactor = 1;     // GHz when the file has no option line
             // inputFormat defaults to 0 (MA) when the file has no option line.
             inputFormat = -1;
             totalLineCount = 0;
@@ -1045,9 +1048,8 @@ namespace PowerMeterApp
                             // into the catch below.
                             inputFormat = validFormat.IndexOf(optionInputData[2]);
 
-                            // The format message and the fallback to MA happen only when the
-                            // format is unknown and the token count is not three.
-                            if (optionInputData.Count != 3 && inputFormat == -1)
+                            // An unknown format is reported and MA is assumed.
+                            if (inputFormat == -1)
                             {
                                 System.Windows.Forms.MessageBox.Show("Line " + (totalLineCount + 1).ToString() + ": File contains an invalid Data Format", "Rendalor Power Meter");
                                 inputFormat = 0;

@@ -97,6 +97,8 @@ namespace PowerMeterApp.Tests
         [InlineData("", "0.59", "1", "Frequency should be between 0.6 GHz to 4 GHz.")]
         [InlineData("MA24106A", "2", "", "Offset must be entered for each frequecy entry.")]
         [InlineData("MA24106A", "2", "-100.5", "Offsets should be between -100dBm and +100dBm.")]
+        [InlineData("MA24106A", "-", "1", "Frequency should be between 0.05 GHz to 6 GHz.")]
+        [InlineData("MA24106A", "2", "5-", "Offsets should be between -100dBm and +100dBm.")]
         public void ApplyRefusesABadRowAndStaysOpen(string family, string freq, string offset, string message)
         {
             MainForm.sensorFamily = family;
@@ -104,6 +106,10 @@ namespace PowerMeterApp.Tests
             using (OffsetEntryForm offsetForm = StartTests.OpenOffsetTable(main))
             {
                 AxMSFlexGrid grid = StartTests.Grid(offsetForm);
+                SetCell(grid, 2, 1, "2");
+                SetCell(grid, 2, 2, "1");
+                Click(offsetForm, "Apply");
+                StartTests.OpenOffsetTable(main);
                 SetCell(grid, 1, 1, freq.Replace(".", Sep));
                 SetCell(grid, 1, 2, offset.Replace(".", Sep));
 
@@ -111,6 +117,9 @@ namespace PowerMeterApp.Tests
 
                 Assert.Equal(new[] { message.Replace("0.", "0" + Sep) }, messages);
                 Assert.True(offsetForm.Visible);
+                // The table applied before stays applied.
+                Assert.Equal(new float[] { 2, 0 }, Sensor(main).freqArray.Take(2));
+                Assert.Equal(new float[] { 1, 0 }, Sensor(main).offsetArray.Take(2));
             }
             MainForm.sensorFamily = "";
         }
@@ -176,17 +185,19 @@ namespace PowerMeterApp.Tests
                 Assert.Equal(new[] { "1", "0" + Sep + "5", "2", "-1", "" },
                     new[] { StartTests.Cell(grid, 1, 1), StartTests.Cell(grid, 1, 2), StartTests.Cell(grid, 2, 1), StartTests.Cell(grid, 2, 2), StartTests.Cell(grid, 3, 1) });
 
-                // The first line is read in before the second is refused.
+                // The grid is emptied and the first line read in before the second is refused.
                 Assert.Equal(new[] { "File is not in correct format.", "File is not in the correct format." },
                     Answer(() => FileMenu(offsetForm, "Open").PerformClick(), bad));
                 Assert.Equal("3", StartTests.Cell(grid, 1, 1));
-                Assert.Equal("2", StartTests.Cell(grid, 2, 1));
+                Assert.Equal("", StartTests.Cell(grid, 2, 1));
             }
         }
 
         // |S21| runs from 0.55 at 1 GHz to 0.8 at 6 GHz in steps of 0.1 GHz, written in the given
-        // unit and format; every calibration frequency from 1 GHz up is a row of the file.
+        // unit and format, or in GHz and MA without an option line; every calibration frequency
+        // from 1 GHz up is a row of the file.
         [Theory]
+        [InlineData("", 1, "MA")]
         [InlineData("GHZ", 1, "MA")]
         [InlineData("MHZ", 1000, "MA")]
         [InlineData("GHZ", 1, "RI")]
@@ -194,7 +205,7 @@ namespace PowerMeterApp.Tests
         public void ImportS2PFillsTheGridWithTheCalibrationFrequencies(string unit, int perGHz, string format)
         {
             string path = Path.Combine(Path.GetTempPath(), "cable.s2p");
-            List<string> lines = new List<string> { "! cable", "# " + unit + " S " + format + " R 50" };
+            List<string> lines = new List<string> { "! cable", unit == "" ? "! no option line" : "# " + unit + " S " + format + " R 50" };
             for (int i = 10; i <= 60; i++)
             {
                 double mag = 0.5 + 0.005 * i;
