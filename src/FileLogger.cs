@@ -64,23 +64,31 @@ namespace PowerMeterApp
 				Logger.Dispose();
 				Logger = null;
 			}
-			catch{}
+			catch
+			{
+				// An entry that cannot be written is dropped, and the file is let go.
+				if(Logger != null)
+				{
+					try{ Logger.Dispose(); } catch{}
+					Logger = null;
+				}
+			}
 		}				
 		#endregion
 
 
 		private static void IsFileOld()
 		{
-			StreamReader Reader;
+			StreamReader Reader = null;
 			bool found= false;
 			string[] dateStr;
 			DateTime timestamp;
 			TimeSpan getDays;
 			try
 			{
-				if(File.Exists(fName))
+				if(File.Exists(currPath + "\\" + fName))
 				{
-					Reader = new StreamReader(fName);
+					Reader = new StreamReader(currPath + "\\" + fName);
 					string str = Reader.ReadLine();
 					while(!found && str != null)
 					{
@@ -96,7 +104,7 @@ namespace PowerMeterApp
 								// Delete the file.
 								Reader.Close();
 								Reader.Dispose();
-								File.Delete(fName);
+								File.Delete(currPath + "\\" + fName);
 								return;
 							}
 							// Only the first session header is checked.
@@ -109,7 +117,12 @@ namespace PowerMeterApp
 					Reader.Dispose();
 				}				
 			}
-			catch(Exception){}
+			catch(Exception)
+			{
+				// Whatever fails here, such as a header date that does not parse, the file is let go.
+				if(Reader != null)
+					Reader.Close();
+			}
 		}
 	}
 }

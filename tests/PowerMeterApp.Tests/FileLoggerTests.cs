@@ -8,7 +8,7 @@ namespace PowerMeterApp.Tests
 
     public class FileLoggerTests
     {
-        // The program writes its log to its own folder and starts from there; under the test host
+        // The program writes its log to its own folder, where it checks its age; under the test host
         // that folder is the host's, so the log is pointed at the tests' working folder.
         internal static void LogInWorkingFolder()
         {
