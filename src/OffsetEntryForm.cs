@@ -432,8 +432,10 @@ namespace PowerMeterApp
                 }
                 
             }
-            // ArrayList.Sort orders these entries as strings, not by numeric frequency.
-            alDataList.Sort();
+            // The entries are ordered by their frequency, the number before FILE_DELIMITER.
+            alDataList.Sort(System.Collections.Generic.Comparer<object>.Create((x, y) =>
+                Convert.ToSingle(x.ToString().Split(Convert.ToChar(MainForm.FILE_DELIMITER))[0]).CompareTo(
+                Convert.ToSingle(y.ToString().Split(Convert.ToChar(MainForm.FILE_DELIMITER))[0]))));
             return true;
         }
         /// <summary>

@@ -81,13 +81,18 @@ namespace PowerMeterApp.Tests
                 SetCell(grid, 1, 2, "0" + Sep + "6");
                 SetCell(grid, 3, 1, "1");
                 SetCell(grid, 3, 2, "-0" + Sep + "2");
+                // Ordered by number: as text, "0.7" would come after ".9".
+                SetCell(grid, 4, 1, Sep + "9");
+                SetCell(grid, 4, 2, "2");
+                SetCell(grid, 5, 1, "0" + Sep + "7");
+                SetCell(grid, 5, 2, "1");
 
                 Click(offsetForm, "Apply");
 
                 Assert.False(offsetForm.Visible);
                 USBSensor sensor = Sensor(main);
-                Assert.Equal(new float[] { 1, 3, 0 }, sensor.freqArray.Take(3));
-                Assert.Equal(new float[] { -0.2f, 0.6f, 0 }, sensor.offsetArray.Take(3));
+                Assert.Equal(new float[] { 0.7f, 0.9f, 1, 3, 0 }, sensor.freqArray.Take(5));
+                Assert.Equal(new float[] { 1, 2, -0.2f, 0.6f, 0 }, sensor.offsetArray.Take(5));
                 Assert.True(sensor.bOffsetTableApplied);
             }
         }
