@@ -19,7 +19,7 @@ namespace PowerMeterApp
         private const short  MAX_NUM_FREQ = 15;
         private const char   Space = ' ';
         private const char   validReference = 'R';
-        private const int ONE     = 48;
+        private const int ZERO    = 48;
         private const int NINE    = 57;
         private const int COMMA = 44;
         private const int DOT = 46;
@@ -480,14 +480,13 @@ namespace PowerMeterApp
             {
                 if (OffsetFlexGrid.Text != "")
                 {
-                    string strTemp = OffsetFlexGrid.Text.Remove(OffsetFlexGrid.Text.Length - 1,1);
-                    OffsetFlexGrid.Text = strTemp;
+                    OffsetFlexGrid.Text = OffsetFlexGrid.Text.Remove(OffsetFlexGrid.Text.Length - 1,1);
                 }
             }
             
             // Codes 48-57 are the characters '0'-'9'. Only digits, sign and separator are added;
             // other keys change nothing.
-            if((e.keyAscii >= ONE && e.keyAscii <= NINE) || e.keyAscii == DOT || e.keyAscii == NEG_SIGN || e.keyAscii == COMMA)
+            if((e.keyAscii >= ZERO && e.keyAscii <= NINE) || e.keyAscii == DOT || e.keyAscii == NEG_SIGN || e.keyAscii == COMMA)
             {
                 if(e.keyAscii == DOT)
                 {
@@ -1318,9 +1317,8 @@ namespace PowerMeterApp
         }
         private void OffsetFlexGrid_KeyDownEvent(object sender, AxMSFlexGridLib.DMSFlexGridEvents_KeyDownEvent e)
         {
-            // Key code 46 here is the Windows Delete key code, not the '.' character, and it
-            // empties the current cell.
-            if (e.keyCode == DOT)
+            // The Delete key empties the current cell.
+            if (e.keyCode == (int)Keys.Delete)
             {
                 OffsetFlexGrid.Text = "";
             }
