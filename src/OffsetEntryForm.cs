@@ -54,8 +54,8 @@ namespace PowerMeterApp
         private string cString;
         private int totalLineCount, dataLineCount;
         private int reqFreqCount;
-        private System.Collections.ArrayList validFreq = new ArrayList();
-        private System.Collections.ArrayList freqUnit = new ArrayList();
+        private System.Collections.ArrayList validFreqUnit = new ArrayList();
+        private System.Collections.ArrayList freqUnitFactor = new ArrayList();
         private System.Collections.ArrayList validParam = new ArrayList();
         private System.Collections.ArrayList validFormat = new ArrayList();
         private System.Collections.ArrayList calFreq = new ArrayList();
@@ -116,15 +116,15 @@ namespace PowerMeterApp
                     alDataList.Clear();
                     alDataList = null;
                 }
-                if( validFreq != null )
+                if( validFreqUnit != null )
                 {
-                    validFreq.Clear();
-                    validFreq = null;
+                    validFreqUnit.Clear();
+                    validFreqUnit = null;
                 }
-                if( freqUnit != null )
+                if( freqUnitFactor != null )
                 {
-                    freqUnit.Clear();
-                    freqUnit = null;
+                    freqUnitFactor.Clear();
+                    freqUnitFactor = null;
                 }
                 if( validParam != null )
                 {
@@ -795,15 +795,14 @@ namespace PowerMeterApp
             // Initializations
             freqFactor = 1;     // GHz when the file has no option line
             // inputFormat defaults to 0 (MA) when the file has no option line.
-            inputFormat = -1;
+            inputFormat = 0;
             totalLineCount = 0;
             reqFreqCount = 0;
-            inputFormat = 0;
             dataLineCount = 0;
             
-            // intpolationRequired here means "start index already found". It is set once on the
-            // first data line.
-            bool intpolationRequired = false;
+            // Set once on the first data line, when the first calibration frequency to match is
+            // found.
+            bool startIndexFound = false;
             bool validDataLine = true;
             
             // initialize the array lists for S2P parsing
@@ -862,7 +861,7 @@ namespace PowerMeterApp
                             }
 
                             // checks for the nearest frequency
-                            if (!intpolationRequired)
+                            if (!startIndexFound)
                             {
                                 // if the frequency range is less than the minimum frequency.
                                 if(Convert.ToDouble(currInputData[0]) <= MIN_FREQ_GHZ)
@@ -873,7 +872,7 @@ namespace PowerMeterApp
                                     reqFreqCount = 0;
                                     minThreshold = 0;
                                     maxThreshold = 0.075;
-                                    intpolationRequired = true;
+                                    startIndexFound = true;
                                 }
                                 else
                                 {
@@ -882,11 +881,11 @@ namespace PowerMeterApp
                                         if(Convert.ToDouble(calFreq[i]) >= Convert.ToDouble(currInputData[0]))
                                         {
                                             reqFreqCount = i;
-                                            intpolationRequired = true;
+                                            startIndexFound = true;
                                             break;
                                         }
                                     }
-                                    if (!intpolationRequired)
+                                    if (!startIndexFound)
                                     {
                                         throw new Exception("Input Frequencies out of range");
                                     }
@@ -921,10 +920,10 @@ namespace PowerMeterApp
                             else if (Convert.ToDouble(prevInputData[0]) < Convert.ToDouble(calFreq[reqFreqCount]) && Convert.ToDouble(currInputData[0]) > Convert.ToDouble(calFreq[reqFreqCount]))
                             {
                                 // Only inner calibration frequencies pick the nearer real row. The
-                                // first (index 0) and last (index 14, MAX_NUM_FREQ - 1) are always
+                                // first (index 0) and last (index MAX_NUM_FREQ - 1) are always
                                 // interpolated, and this also keeps calFreq[reqFreqCount + 1]
                                 // inside the list.
-                                if (reqFreqCount != 0 && reqFreqCount != 14)
+                                if (reqFreqCount != 0 && reqFreqCount != MAX_NUM_FREQ - 1)
                                 {
                                     double prevFreq = Convert.ToDouble(prevInputData[0]);
                                     double currFreq = Convert.ToDouble(currInputData[0]);
@@ -934,16 +933,16 @@ namespace PowerMeterApp
                                     maxThreshold = (Convert.ToDouble(calFreq[reqFreqCount + 1]) + reqFreq) / 2;
                                     
                                     // A row qualifies only if it lies within the band around this
-                                    // calibration frequency. condn1 checks the lower half of the
-                                    // band and condn2 the upper half.
-                                    bool condn1 = (prevFreq >= minThreshold) && (prevFreq < reqFreq);
-                                    bool condn2 = (currFreq <= maxThreshold) && (currFreq > reqFreq);
+                                    // calibration frequency: the row below in the lower half of the
+                                    // band, or the row above in the upper half.
+                                    bool prevInLowerHalf = (prevFreq >= minThreshold) && (prevFreq < reqFreq);
+                                    bool currInUpperHalf = (currFreq <= maxThreshold) && (currFreq > reqFreq);
 
-                                    if (condn1 || condn2)
+                                    if (prevInLowerHalf || currInUpperHalf)
                                     {
                                         // On a tie the row below wins. The row below is chosen
                                         // only when it is in its half of the band.
-                                        if (Math.Abs(reqFreq - prevFreq) <= Math.Abs(currFreq - reqFreq) && condn1 != false)
+                                        if (Math.Abs(reqFreq - prevFreq) <= Math.Abs(currFreq - reqFreq) && prevInLowerHalf)
                                         {
                                             tableFreq.Add(prevFreq);
                                             tableS21M.Add(prevInputData[3]);
@@ -970,13 +969,7 @@ namespace PowerMeterApp
                                 }
                                 else
                                 {
-                                    if (reqFreqCount == 0)
-                                    {   interpolateFrequency(reqFreqCount);
-                                    }
-                                    else
-                                    {
-                                        interpolateFrequency(reqFreqCount);
-                                    }
+                                    interpolateFrequency(reqFreqCount);
                                 }
 
                                 reqFreqCount++;
@@ -1036,8 +1029,8 @@ namespace PowerMeterApp
                             // optionInputData holds the option-line tokens without '#',
                             // upper-cased: [0] the frequency unit, [1] the parameter, [2] the
                             // format. For example, "# GHZ S MA R 50" gives GHZ, S, MA, R, 50.
-                            int unitIndex = validFreq.IndexOf(optionInputData[0]);
-                            freqFactor = unitIndex == -1 ? -1 : Convert.ToDouble(freqUnit[unitIndex]);
+                            int unitIndex = validFreqUnit.IndexOf(optionInputData[0]);
+                            freqFactor = unitIndex == -1 ? -1 : Convert.ToDouble(freqUnitFactor[unitIndex]);
 
                             // An unknown unit is reported and GHz is assumed.
                             if (freqFactor == -1)
@@ -1167,20 +1160,20 @@ namespace PowerMeterApp
         {
             // Initialise valid frequency unit ArrayLists
 
-            validFreq.Clear();
+            validFreqUnit.Clear();
             
-            validFreq.Add("GHZ");
-            validFreq.Add("MHZ");
-            validFreq.Add("KHZ");
-            validFreq.Add("HZ");
+            validFreqUnit.Add("GHZ");
+            validFreqUnit.Add("MHZ");
+            validFreqUnit.Add("KHZ");
+            validFreqUnit.Add("HZ");
 
-            freqUnit.Clear();
-            // freqUnit runs parallel to validFreq; each entry is the factor from that unit to GHz.
+            freqUnitFactor.Clear();
+            // freqUnitFactor runs parallel to validFreqUnit; each entry is the factor from that unit to GHz.
             // Both lists must keep the same order.
-            freqUnit.Add(1);
-            freqUnit.Add(0.001);
-            freqUnit.Add(0.000001);
-            freqUnit.Add(0.000000001);
+            freqUnitFactor.Add(1);
+            freqUnitFactor.Add(0.001);
+            freqUnitFactor.Add(0.000001);
+            freqUnitFactor.Add(0.000000001);
 
             // Intialize valid parameters
             validParam.Clear();
