@@ -422,7 +422,7 @@ namespace PowerMeterApp
                         MessageBox.Show("Offset must be entered for each frequecy entry.","Rendalor Power Meter");
                         return false;
                     }
-                    else if(!float.TryParse(OffsetFlexGrid.Text, out offset) || Math.Abs(offset) > float.Parse(Convert.ToString(100),CultureInfo.CurrentCulture))
+                    else if(!float.TryParse(OffsetFlexGrid.Text, out offset) || Math.Abs(offset) > 100)
                     {
                         MessageBox.Show("Offsets should be between -100dBm and +100dBm.","Rendalor Power Meter");
                         return false;
@@ -449,8 +449,7 @@ namespace PowerMeterApp
             // it must use the application decimal separator; text that is not a number is out of
             // range.
             float freq;
-            if(!float.TryParse(strFreq, out freq) || freq > float.Parse(MAX_FREQ_GHZ.ToString(),CultureInfo.CurrentCulture) ||
-                freq < float.Parse(MIN_FREQ_GHZ.ToString(),CultureInfo.CurrentCulture))
+            if(!float.TryParse(strFreq, out freq) || freq > MAX_FREQ_GHZ || freq < MIN_FREQ_GHZ)
             {
                 string freqS = MIN_FREQ_GHZ.ToString();
                 string freqE = MAX_FREQ_GHZ.ToString();
