@@ -255,7 +255,6 @@ namespace PowerMeterApp
         {
             bool bOk = false;
             int noOfReties = 0 ;
-            bOk = false;
             // Every read waits this long first; SetHAT raises it to HAT_WAIT_TIME and SetLAT
             // lowers it to LAT_WAIT_TIME, so the mode must be set through those methods.
             Thread.Sleep(waitTime);
@@ -487,8 +486,7 @@ namespace PowerMeterApp
         {
             SendCommand("START");
             noDataCount = 0;                //Reseting the Counter for NULL_STR_ERROR
-            bool bOk = ReadData(ref sResult);
-            return bOk;
+            return ReadData(ref sResult);
         }       // End of StartSensor()
 
 
@@ -702,8 +700,7 @@ namespace PowerMeterApp
             {
                 if ((frequency >= freqArray[i]) && (frequency <= freqArray[i + 1]))//Check if within range
                 {
-                    float result = InterpolateXY(offsetArray[i], offsetArray[i + 1], freqArray[i], freqArray[i + 1], frequency);//Do the interpolation
-                    return result;
+                    return InterpolateXY(offsetArray[i], offsetArray[i + 1], freqArray[i], freqArray[i + 1], frequency);//Do the interpolation
                 }
             }
             // Reached only when no bracketing pair is found, for example when the used entries are
@@ -732,7 +729,7 @@ namespace PowerMeterApp
             // The X arguments are the offsets and the Y arguments the frequencies; fY is the
             // frequency being looked up, so the result is the offset on the straight line between
             // the two points.
-            return ((fXa + ((((fY - fYa) * (float)(fXb - fXa)) / (float)(fYb - fYa)))));
+            return fXa + (fY - fYa) * (fXb - fXa) / (fYb - fYa);
         }       // End of InterpolateXY()
     }       //End of USB Sensor Class
 }       //End of PowerMeterApp Namespace
