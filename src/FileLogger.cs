@@ -36,11 +36,11 @@ namespace PowerMeterApp
 				// removed before any new entries are added.
 				if(!LogFileUpToDate)
 				{
-					IsFileOld();
+					DeleteFileIfOld();
 					LogFileUpToDate = true;
 				}
 				// NEW_APPLICATION writes the session header line starting with '#', which
-				// IsFileOld searches for.
+				// DeleteFileIfOld searches for.
 				if(statement != "NEW_APPLICATION")
 				{
 					Logger = new StreamWriter(currPath + "\\" + fName, true);
@@ -77,7 +77,7 @@ namespace PowerMeterApp
 		#endregion
 
 
-		private static void IsFileOld()
+		private static void DeleteFileIfOld()
 		{
 			StreamReader Reader = null;
 			bool found= false;
