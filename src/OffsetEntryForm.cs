@@ -1167,7 +1167,8 @@ namespace PowerMeterApp
             validFreqUnit.Add("HZ");
 
             freqUnitFactor.Clear();
-            // freqUnitFactor runs parallel to validFreqUnit; each entry is the factor from that unit to GHz.
+            // freqUnitFactor runs parallel to validFreqUnit; each entry is the factor from that unit
+            // to GHz.
             // Both lists must keep the same order.
             freqUnitFactor.Add(1);
             freqUnitFactor.Add(0.001);
